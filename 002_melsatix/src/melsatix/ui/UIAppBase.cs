@@ -27,10 +27,10 @@ public class UIAppBase
 	{
 		get
 		{
-			// CodeBase is a URI, so the result may still hold a "file:" prefix, not a plain file
-			// system path.
+			// Location is the plain file system path of the library, which lies beside the
+			// program.
 			String sPath = System.IO.Path.GetDirectoryName
-				(Assembly.GetExecutingAssembly().GetName().CodeBase.ToString());
+				(Assembly.GetExecutingAssembly().Location);
 			return sPath;
 		}
 	}
