@@ -11,6 +11,8 @@ namespace brivalio.ui {
         public bool fAnalyze = false;
         public EngineParameter EngineParams = new EngineParameter();
         public bool fSmallView = false;
+        public brivalio.ui.skin.SkinParameter BoardOptions = new brivalio.ui.skin.SkinParameter();
+        public bool DragAndDrop = true;
 
         /// <summary>
         /// Defaults: fixed time per move with MoveTime 1000, and a 1024 KB hash table.

@@ -12,7 +12,7 @@ namespace brivalio.ui {
         private Color lastBackColor;
         private Brush lastBackBrush;
 
-        private ISkin skin { get { return BrivalioApp.Skin; } }
+        private brivalio.ui.skin.ISkin skin { get { return BrivalioApp.Skin; } }
 
         private int fieldSize = 30;
         private int offsX = 0;
@@ -107,6 +107,56 @@ namespace brivalio.ui {
             Bitmap bit = skin.getPiece(PieceEnum.UNKNOWN, fc, fieldSize);
             gr.DrawImage(bit, new Rectangle(xs, ys, fieldSize, fieldSize),
                 new Rectangle(0, 0, bit.Width, bit.Height), GraphicsUnit.Pixel);
+        }
+
+        /// <summary>
+        /// Starts dragging piece from its square: the square is drawn empty and the piece
+        /// follows the cursor, keeping the offset at which it was taken.
+        /// </summary>
+        public void startAnimate(Graphics gr, Point cursor, Point field, PieceEnum piece) {
+            if (piece == PieceEnum.UNKNOWN) {
+                return;
+            }
+            fInAnimate = true;
+            animPiecePosOnBoard = field;
+            animPiece = piece;
+            startCurPos = cursor;
+            lastCurPos = cursor;
+            drawEmptyField(gr, field.X, field.Y);
+        }
+
+
+        private Rectangle animRect(Point cursor) {
+            int xs, ys;
+            fillCoord(animPiecePosOnBoard.Y, animPiecePosOnBoard.X, out xs, out ys);
+            return new Rectangle(xs + cursor.X - startCurPos.X, ys + cursor.Y - startCurPos.Y, fieldSize, fieldSize);
+        }
+
+
+        /// <summary>
+        /// Redraws what the dragged piece covered, then the piece at the cursor.
+        /// </summary>
+        public void animateTo(Graphics gr, Point cursor, Engine engine) {
+            if (!fInAnimate) {
+                return;
+            }
+            Rectangle old = animRect(lastCurPos);
+            gr.FillRectangle(lastBackBrush, old);
+            for (int col = 0; col < 8; ++col) {
+                for (int row = 0; row < 8; ++row) {
+                    int xs, ys;
+                    fillCoord(row, col, out xs, out ys);
+                    if (old.IntersectsWith(new Rectangle(xs, ys, fieldSize, fieldSize))) {
+                        drawField(gr, col, row, engine, true);
+                    }
+                }
+            }
+            lastCurPos = cursor;
+            // The piece comes on a white square whose colour is keyed out.
+            Color bg = skin.getColor(ColorEnum.WHITE);
+            ia.SetColorKey(bg, bg);
+            Bitmap bit = skin.getPiece(animPiece, ColorEnum.WHITE, fieldSize);
+            gr.DrawImage(bit, animRect(cursor), 0, 0, bit.Width, bit.Height, GraphicsUnit.Pixel, ia);
         }
 
         public void stopAnimate() {

@@ -179,7 +179,7 @@ namespace brivalio.ui {
 
         private void BoardSetupForm_Paint(object sender, PaintEventArgs e) {
             bp.paintBoard(e.Graphics, engine);
-            ISkin skin = BrivalioApp.Skin;
+            brivalio.ui.skin.ISkin skin = BrivalioApp.Skin;
             ImageAttributes iattr = new ImageAttributes();
             // Pixels in the white-field background colour become transparent, so palette pieces
             // show the form background instead of a square.

@@ -22,7 +22,8 @@ namespace brivalio.ui {
             }
         }
 
-        public static ISkin Skin;
+        public static brivalio.ui.skin.ISkin Skin;
+        public static string FontName = "brivalio";
         public static IDatabase CurrentDb;
         public static Game game;
 
@@ -38,7 +39,18 @@ namespace brivalio.ui {
             LicInfo = LicenseInfo.load();
             UIApp.options = loadOptions();
             UIApp.MainForm = new MainForm();
-            Skin = new DefaultSkin();
+            initSkin();
+        }
+
+        /// <summary>
+        /// Makes the skin from Options.BoardOptions, disposing the old one.
+        /// </summary>
+        public static void initSkin() {
+            if(Skin != null) {
+                Skin.Dispose();
+            }
+            Skin = skin.SkinParameter.createSkin(Options.BoardOptions.ChessSetIdx);
+            Skin.setParam(Options.BoardOptions);
         }
 
         public static void run() {

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 
 
 using melsatix.ce;
-using melsatix.io;
 using brivalio.pgn;
 using brivalio.db;
 using brivalio.engine;
@@ -43,9 +42,9 @@ namespace brivalio.ui
 		public GameInfoForm (IGameInfo gi)
 		{			
 			GameInfo = gi;
-			// The FEN tag and root are set from the current game before the controls load, so the
-			// saved game keeps its position.
-			GameInfo.setTag ("FEN", BrivalioApp.game.getFenString ());
+			// The FEN tag (the position the game started from) and root are set from the current
+			// game before the controls load, so the saved game keeps its position.
+			GameInfo.setTag ("FEN", BrivalioApp.game.StartFen);
 			GameInfo.Root = BrivalioApp.game.Root;
 			//
 			// Required for Windows Form Designer support

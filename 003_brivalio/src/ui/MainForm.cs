@@ -29,7 +29,7 @@ namespace brivalio.ui
 				BrivalioApp.game = value;
 			}
 		}
-		ISkin skin
+		brivalio.ui.skin.ISkin skin
 		{
 			get
 			{
@@ -76,6 +76,7 @@ namespace brivalio.ui
 		Game.QueryMoveDelegate delQueryMove;
 		Point from;
 		Point to;
+		bool fTapped=false;
 
 
 		string formatMove(ColorEnum sideToMove, int mnsr, string mstr)
@@ -453,6 +454,8 @@ namespace brivalio.ui
 																					  this.tbbAnalyze,
 																					  this.tbbSwitchView});
 			this.tbMain.ImageList = this.ilButtons;
+			// Below the board, where the Pocket PC shows it beside the menu.
+			this.tbMain.Dock = System.Windows.Forms.DockStyle.Bottom;
 			this.tbMain.ButtonClick += new System.Windows.Forms.ToolBarButtonClickEventHandler(this.tbMain_ButtonClick);
 			// 
 			// tbbBack
@@ -690,7 +693,7 @@ namespace brivalio.ui
 
 		private void MainForm_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
-			if(boardPainter.fillField(e.X, e.Y, ref from))
+			if(BrivalioApp.Options.DragAndDrop && boardPainter.fillField(e.X, e.Y, ref from))
 			{
 				Graphics gr=this.CreateGraphics();
 				boardPainter.startAnimate(gr,new Point(e.X,e.Y),from, game.iEng.getPieceAt(from.X,from.Y));
@@ -782,6 +785,16 @@ namespace brivalio.ui
 		{
 			boardPainter.fillField(e.X,e.Y,ref to);
 			boardPainter.stopAnimate();
+			if(!BrivalioApp.Options.DragAndDrop)
+			{
+				// Tap input: the first tap picks the piece's square, the second its target.
+				fTapped=!fTapped;
+				if(fTapped)
+				{
+					from=to;
+					return;
+				}
+			}
 
 			string move=pointToField(from)+pointToField(to);
 			if(!game.move(move, new Game.PromoteQueryDelegate(promoteQuery)))
@@ -857,12 +870,19 @@ namespace brivalio.ui
 		private void miOptions_Click(object sender, System.EventArgs e)
 		{
 			stopAndDisableAnalyze();
-			Options optilg=new Options();
-			optilg.init(BrivalioApp.Options.TControl);
+			OptionsForm optilg=new OptionsForm();
+			optilg.BoardOptions=BrivalioApp.Options.BoardOptions;
+			// The dialog edits a copy of the level, so Cancel leaves it as it was.
+			TimeControl tc=new TimeControl();
+			tc.Type=BrivalioApp.Options.TControl.Type;
+			tc.MoveTime=BrivalioApp.Options.TControl.MoveTime;
+			tc.SearchPly=BrivalioApp.Options.TControl.SearchPly;
+			optilg.init(tc);
 			optilg.ShowDialog();
 			if(optilg.DialogResult==DialogResult.OK)
 			{
 				optilg.setValues(BrivalioApp.Options.TControl);
+				BrivalioApp.initSkin();
 				setupViewParameter();
 			}
 			optilg.Dispose();

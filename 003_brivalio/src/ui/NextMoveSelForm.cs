@@ -84,7 +84,7 @@ namespace brivalio.ui
 
 		private void NextMoveSelForm_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
 		{
-			UIHelper.paintBorder(this,e.Graphics);
+			UIHelper.paintBlackBorder(this,e.Graphics);
 		}
 
 

@@ -37,7 +37,7 @@ namespace brivalio.ui
 			// ChessSetIdx from it.
 			set { boardOptions = value.Clone () as SkinParameter; }
 		}
-		private ISkin skin;
+		private skin.ISkin skin;
 		private System.Windows.Forms.Button btBlueVelvet;
 		private System.Windows.Forms.Button btGreenTrees;
 		private System.Windows.Forms.Button btInsane;

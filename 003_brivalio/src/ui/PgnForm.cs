@@ -200,6 +200,7 @@ namespace brivalio.ui
 			// menuItem3
 			// 
 			this.menuItem3.Text = "Close";
+			this.menuItem3.Click += new System.EventHandler(this.miClosePgn_Click);
 			// 
 			// labDB
 			// 
@@ -290,6 +291,13 @@ namespace brivalio.ui
 			if (dlg.ShowDialog()!=DialogResult.OK) return;
 			openDb(dlg.FileName);
 			initControls();
+		}
+
+		private void miClosePgn_Click(object sender, System.EventArgs e)
+		{
+			openDb(null);
+			initControls();
+			labDB.Text="";
 		}
 
 		private void sbGames_ValueChanged(object sender, System.EventArgs e)

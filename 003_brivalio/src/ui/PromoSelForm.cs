@@ -65,7 +65,7 @@ namespace brivalio.ui
 
 		private void PromoSelForm_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
 		{
-			ISkin skin=BrivalioApp.Skin;
+			brivalio.ui.skin.ISkin skin=BrivalioApp.Skin;
 			ImageAttributes ia=new ImageAttributes();
 			Color backGround=skin.getColor(ColorEnum.Black);
 			// Pieces come on black-field bitmaps, so that field colour is keyed out as

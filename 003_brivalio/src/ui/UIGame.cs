@@ -31,9 +31,9 @@ namespace brivalio.ui {
 
 
         public override void notifyCalcReady(int ply, int time, int nodes) {
-            // 1000L makes the product long, so large node counts do not overflow int. A time of 0
-            // throws DivideByZeroException. 50000 nodes in 250 ms gives nps = 200000.
-            string s = string.Format("ply={0} nodes={1} nps={2}", ply, nodes, (nodes * 1000L / time));
+            // 1000L makes the product long, so large node counts do not overflow int. A search
+            // ending within a millisecond counts as 1 ms. 50000 nodes in 250 ms gives nps = 200000.
+            string s = string.Format("ply={0} nodes={1} nps={2}", ply, nodes, (nodes * 1000L / System.Math.Max(time, 1)));
             mf.Evs.invokeAsync(new AsyncCall(mf.notifyThinking), s);
             // Without a best move only the thinking line is posted.
             s = this.getBestMove();

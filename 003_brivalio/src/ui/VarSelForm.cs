@@ -106,7 +106,7 @@ namespace brivalio.ui
 
 		private void VarSelForm_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
 		{
-			UIHelper.paintBorder(this,e.Graphics);
+			UIHelper.paintBlackBorder(this,e.Graphics);
 		}
 	}
 }
