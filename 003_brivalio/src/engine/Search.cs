@@ -332,7 +332,8 @@ namespace brivalio.engine
 						score[i]=-INF-1;
 						mr.remove(uci(m));
 					}
-					game.notify(NotificationTypeEnum.SEARCH_IN_PROGRESS, mr);
+					if(game!=null)
+						game.notify(NotificationTypeEnum.SEARCH_IN_PROGRESS, mr);
 				}
 				if(fAbort)
 					break;

@@ -88,7 +88,7 @@ namespace melsatix.drawing {
 				int x0  = i;
 				int y0  = i;
 				int x10 = sz.Width   - i -1;
-				int y10 = sz.Height  -1;
+				int y10 = sz.Height  - i -1;
 				
 				Color cb = scaleColor(Color.White, c0, i*100/border);
 				Pen p  = new Pen(cb);

@@ -44,6 +44,7 @@ namespace melsatix.ui {
 			form				= f;
 			form.Closing		+= new CancelEventHandler(OnClosing);
 			form.Resize			+= new EventHandler(OnResize);
+			form.Move			+= new EventHandler(OnMove);
 			form.Load			+= new EventHandler(OnLoad);
 		}
 

@@ -58,6 +58,7 @@ namespace solritec.ui
 			this.form = f;
 			form.Closing += new System.ComponentModel.CancelEventHandler(this.OnClosing);
 			form.Resize += new System.EventHandler(OnResize);
+			form.Move += new System.EventHandler(OnMove);
 			form.Load += new System.EventHandler(this.OnLoad);
 		}
 
