@@ -190,7 +190,10 @@ namespace brivalio.pgn {
 			gi.writeInfo(sw);
 			sw.Close();
 			byte[] ar = ms.ToArray();
-			sPgn.Write(ar, 0, ar.Length);
+			// A byte order mark (Mono's default encoding writes one) would hide the game's first
+			// '[' from buildIndex, so it is left out.
+			int bom = System.Text.Encoding.Default.GetPreamble().Length;
+			sPgn.Write(ar, bom, ar.Length - bom);
 			
 			sIndex.Seek(0, SeekOrigin.End);
 			toByteArray(pos, buffer, 0);
