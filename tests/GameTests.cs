@@ -8,6 +8,7 @@ using Xunit;
 
 namespace brivalio.tests
 {
+	[Collection("culture")]
 	public class GameTests
 	{
 		class TestGame : Game

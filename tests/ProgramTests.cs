@@ -324,5 +324,96 @@ namespace brivalio.tests
 				mf.Close();
 			});
 		}
+			static ToolBar toolBarOf(Form f)
+		{
+			foreach(Control c in f.Controls)
+				if(c is ToolBar)
+					return (ToolBar)c;
+			return null;
+		}
+
+		[Fact]
+		public void OptionsApplyToBoardAndEngineAndStay()
+		{
+			Ui.run(delegate
+			{
+				MainForm mf=start(null);
+				Ui.whenShown("OptionsForm", delegate(Form f)
+				{
+					((NumericUpDown)Ui.get(f, "nudMOveTime")).Value=3;
+					((RadioButton)Ui.get(f, "rbTimePerMove")).Checked=true;
+					Assert.Equal("Time in seconds:", ((Label)Ui.get(f, "labInfo")).Text);
+					Ui.click(toolBarOf(f), 1);
+				});
+				menu(mf, "miOptions_Click");
+				Assert.Equal(TimeControlTypeEnum.PLYCONTROLLER, BrivalioApp.Options.TControl.Type);
+				Assert.Equal(2, BrivalioApp.Options.TControl.SearchPly);
+
+				Ui.whenShown("OptionsForm", delegate(Form f)
+				{
+					((NumericUpDown)Ui.get(f, "nudMOveTime")).Value=3;
+					((CheckBox)Ui.get(f, "cbDragAndDrop")).Checked=false;
+					((CheckBox)Ui.get(f, "cbBlunder")).Checked=true;
+					((CheckBox)Ui.get(f, "cbShowThinking")).Checked=false;
+					((NumericUpDown)Ui.get(f, "nudPVCount")).Value=5;
+					((NumericUpDown)Ui.get(f, "nudHashSize")).Value=64;
+					((TabControl)Ui.get(f, "tabControl1")).SelectedIndex=1;
+					((Button)Ui.get(f, "btGreenTrees")).PerformClick();
+					((ComboBox)Ui.get(f, "cbChessSet")).SelectedIndex=1;
+					Ui.click(toolBarOf(f), 0);
+				});
+				menu(mf, "miOptions_Click");
+				AppOptions o=BrivalioApp.Options;
+				Assert.Equal(3, o.TControl.SearchPly);
+				Assert.False(o.DragAndDrop);
+				Assert.False(o.ShowThinking);
+				Assert.True(o.EngineParams.EasyMode);
+				Assert.Equal(5, o.EngineParams.AnalyzePVCount);
+				Assert.Equal(64, BrivalioApp.game.EngineParams.HashTableSizeKB);
+				Assert.Equal(1, o.BoardOptions.ChessSetIdx);
+				Assert.Equal("FontSkin", BrivalioApp.Skin.GetType().Name);
+				BrivalioApp.Skin.getPiece(PieceEnum.WHITE_KING, ColorEnum.WHITE, 31);
+				Assert.Equal(unchecked((int)0xFF56D244), BrivalioApp.Skin.getColor(ColorEnum.WHITE).ToArgb());
+
+				// The small view shows the PV count's lines.
+				toolbar(mf, "tbbSwitchView");
+				Label[] pv=(Label[])Ui.get(mf, "labPV");
+				Assert.Equal(5, Array.FindAll(pv, l => l.Visible).Length);
+				mf.Close();
+				AppOptions saved=(AppOptions)UIApp.loadOptions();
+				Assert.Equal(1, saved.BoardOptions.ChessSetIdx);
+				Assert.Equal(TimeControlTypeEnum.PLYCONTROLLER, saved.TControl.Type);
+				Assert.False(saved.DragAndDrop);
+			});
+		}
+
+		[Fact]
+		public void SkinsDrawPiecesOnTheSquareColours()
+		{
+			Ui.run(delegate
+			{
+				brivalio.ui.skin.SkinParameter sp=new brivalio.ui.skin.SkinParameter();
+				brivalio.ui.skin.ISkin bitmaps=brivalio.ui.skin.SkinParameter.createSkin(0);
+				bitmaps.setParam(sp);
+				Bitmap b=bitmaps.getPiece(PieceEnum.BLACK_ROOK, ColorEnum.WHITE, 32);
+				Assert.Equal(sp.WhiteFieldColor, b.GetPixel(1, 1).ToArgb());
+				Assert.NotEqual(sp.WhiteFieldColor, b.GetPixel(b.Width/2, b.Height/2).ToArgb());
+				Assert.Equal(sp.BlackFieldColor, bitmaps.getPiece(PieceEnum.UNKNOWN, ColorEnum.BLACK, 32).GetPixel(16, 16).ToArgb());
+				bitmaps.Dispose();
+
+				brivalio.ui.skin.ISkin letters=brivalio.ui.skin.SkinParameter.createSkin(1);
+				sp.BlackPieceColor=Color.Red.ToArgb();
+				letters.setParam(sp);
+				b=letters.getPiece(PieceEnum.BLACK_QUEEN, ColorEnum.BLACK, 40);
+				Assert.Equal(40, b.Width);
+				Assert.Equal(sp.BlackFieldColor, b.GetPixel(0, 0).ToArgb());
+				bool red=false;
+				for(int x=0;x<40;x++)
+					for(int y=0;y<40;y++)
+						red|=b.GetPixel(x, y).ToArgb()==Color.Red.ToArgb();
+				Assert.True(red, "the letter is drawn in the piece colour");
+				letters.Dispose();
+			});
+		}
 	}
 }

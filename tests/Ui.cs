@@ -14,6 +14,7 @@ namespace brivalio.tests
 	static class Ui
 	{
 		static BlockingCollection<Action> queue=new BlockingCollection<Action>();
+		static Exception driverFault;
 
 		static Ui()
 		{
@@ -34,7 +35,10 @@ namespace brivalio.tests
 				catch(Exception e) { ex=e; }
 				done.Set();
 			});
-			done.WaitOne();
+			if(!done.WaitOne(120000))
+				throw new TimeoutException("the UI did not answer");
+			ex=ex ?? driverFault;
+			driverFault=null;
 			if(ex!=null)
 				throw new Exception(ex.Message, ex);
 		}
@@ -66,10 +70,20 @@ namespace brivalio.tests
 			{
 				foreach(Form f in new ArrayList(Application.OpenForms))
 				{
-					if(f.Visible && f.GetType().FullName.EndsWith(typeName))
+					if(f.Visible && f.Modal && f.GetType().FullName.EndsWith(typeName))
 					{
 						t.Stop();
-						act(f);
+						try
+						{
+							act(f);
+						}
+						catch(Exception e)
+						{
+							// A failed check in a dialog closes it, so the test fails instead of
+							// waiting.
+							driverFault=e;
+							f.Close();
+						}
 						return;
 					}
 				}
