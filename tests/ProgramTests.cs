@@ -173,9 +173,8 @@ namespace brivalio.tests
 				TextBox list=(TextBox)Ui.get(mf, "labGameInfo");
 				Assert.True(list.Visible, "line 174");
 				Assert.StartsWith("1."+game.Root.SanString, list.Text);
-				Ui.set(mf, "fInSetGameInfo", false);
 				list.Select(1, 0);
-				Ui.call(mf, "labGameInfo_GotFocus", list, EventArgs.Empty);
+				Ui.call(list, "OnClick", EventArgs.Empty);
 				Assert.Same(game.Root, game.getGameString().CurrentMove);
 				mf.Close();
 			});

@@ -504,7 +504,8 @@ namespace brivalio.ui
 			this.labGameInfo.Size = new System.Drawing.Size(96, 128);
 			this.labGameInfo.Text = "";
 			this.labGameInfo.Visible = false;
-			this.labGameInfo.GotFocus += new System.EventHandler(this.labGameInfo_GotFocus);
+			// Click, not GotFocus: only then does SelectionStart hold the tapped position.
+			this.labGameInfo.Click += new System.EventHandler(this.labGameInfo_GotFocus);
 			// 
 			// MainForm
 			// 

@@ -269,6 +269,8 @@ public class UIHelper
 			if (toolBar==null)
 			{
 				toolBar = new ToolBar();
+				// At the bottom, where Windows CE shows it with the menu.
+				toolBar.Dock = DockStyle.Bottom;
 				form.Controls.Add(toolBar);
 			}
 			ImageList il = toolBar.ImageList;
