@@ -167,6 +167,21 @@ namespace brivalio.tests
 			Assert.True(rm[0].Val>=rm[1].Val && rm[1].Val>=rm[2].Val);
 			Assert.Equal(3, rm[0].PV.Split(' ').Length);
 			Assert.NotEqual(rm[0].PV.Split(' ')[0], rm[1].PV.Split(' ')[0]);
+
+			// Blunder mode: the root scores carry up to EasyValue centipawns of noise.
+			EngineParameter ep=new EngineParameter();
+			ep.EasyMode=true;
+			ep.EasyValue=300;
+			bool noisy=false;
+			for(int i=0;i<3;i++)
+			{
+				MoveRecorder nr=new MoveRecorder();
+				new Engine().think(null, 3, 1, ep, nr);
+				int v=nr.getMoveList()[0].Val;
+				Assert.InRange(v, rm[0].Val, rm[0].Val+300);
+				noisy|=v!=rm[0].Val;
+			}
+			Assert.True(noisy);
 		}
 	}
 }

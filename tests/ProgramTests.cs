@@ -305,6 +305,14 @@ namespace brivalio.tests
 				menu(mf, "miGotoEnd_Click");
 				Assert.Equal("e5", game.getGameString().CurrentMove.SanString);
 
+				// A mate is announced.
+				game.init("6k1/5ppp/8/8/8/8/8/R5K1 w - - 0 1");
+				string end=null;
+				Ui.answerMessageBox(s => end=s);
+				drag(mf, "a1", "a8");
+				Assert.Equal("Checkmate, White wins", end);
+				Assert.False(game.isComputing);
+
 				string about=null;
 				Ui.answerMessageBox(s => about=s);
 				menu(mf, "miAbout_Click");
