@@ -525,6 +525,18 @@ namespace brivalio.engine
 			}
 		}
 
+		/// <summary>
+		/// Makes m unless it leaves the king attacked.
+		/// </summary>
+		bool tryMove(int m)
+		{
+			makeMove(m);
+			if(!leftInCheck())
+				return true;
+			unmakeMove(m);
+			return false;
+		}
+
 		int[] legalMoves()
 		{
 			int[] list=new int[256];
@@ -532,10 +544,11 @@ namespace brivalio.engine
 			int k=0;
 			for(int i=0;i<n;i++)
 			{
-				makeMove(list[i]);
-				if(!leftInCheck())
+				if(tryMove(list[i]))
+				{
 					list[k++]=list[i];
-				unmakeMove(list[i]);
+					unmakeMove(list[i]);
+				}
 			}
 			Array.Resize(ref list, k);
 			return list;

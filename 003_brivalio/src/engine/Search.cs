@@ -168,12 +168,8 @@ namespace brivalio.engine
 			{
 				pickNext(list, keys, i, n);
 				int m=list[i];
-				makeMove(m);
-				if(leftInCheck())
-				{
-					unmakeMove(m);
+				if(!tryMove(m))
 					continue;
-				}
 				int v=-quiesce(-beta, -alpha, ply+1);
 				unmakeMove(m);
 				if(fAbort)
@@ -225,12 +221,8 @@ namespace brivalio.engine
 			{
 				pickNext(list, keys, i, n);
 				int m=list[i];
-				makeMove(m);
-				if(leftInCheck())
-				{
-					unmakeMove(m);
+				if(!tryMove(m))
 					continue;
-				}
 				legal++;
 				int v=-negamax(depth-1, -beta, -alpha, ply+1);
 				unmakeMove(m);
