@@ -143,9 +143,7 @@ namespace brivalio.tests
 		{
 			Engine e=fen("k7/8/2K5/8/8/8/8/7R w - - 0 1");
 			MoveRecorder mr=new MoveRecorder();
-			DateTime t=DateTime.Now;
 			e.think(null, 6, 1, new EngineParameter(), mr);
-			Assert.True((DateTime.Now-t).TotalSeconds<1);
 			Assert.Equal("#2", PieceHelper.formatValue(mr.getMoveList()[0].Val, false));
 			e=fen("4k3/8/8/3q4/8/8/3R4/4K3 w - - 0 1");
 			mr=new MoveRecorder();

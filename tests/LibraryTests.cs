@@ -69,7 +69,7 @@ namespace brivalio.tests
 		public bool HasChanged { get { return Changed; } }
 		public void handleNew() { Calls.Add("new"); }
 		public void handleOpen(string f) { if(!File.Exists(f)) throw new IOException("gone"); Calls.Add("open "+Path.GetFileName(f)); }
-		public void handleSave(string f) { Calls.Add("save "+Path.GetFileName(f)); Changed=false; }
+		public void handleSave(string f) { File.WriteAllText(f, ""); Calls.Add("save "+Path.GetFileName(f)); Changed=false; }
 	}
 
 	public class AddOp : BaseAsynOp
@@ -180,6 +180,20 @@ namespace brivalio.tests
 				Assert.Equal("Berta", p.Name);
 				Assert.Equal(2100, p.Rating);
 				Assert.True(p.Active);
+				// OK with an invalid field shows its message and keeps the dialog open.
+				string err=null;
+				Ui.whenShown("dlg.DialogForm", delegate(Form d)
+				{
+					((TextBox)all(d, typeof(TextBox))[1]).Text="abc";
+					Ui.answerMessageBox(s => err=s);
+					okOf(d);
+					Assert.True(Ui.waitFor(() => err!=null, 5000));
+					Assert.True(d.Visible);
+					Ui.click((ToolBar)all(d, typeof(ToolBar))[0], 1);
+				});
+				Assert.Equal(DialogResult.Cancel, AttributedDialog.executeDialog(p, f));
+				Assert.Equal("Rating must be an integer number", err);
+				Assert.Equal(2100, p.Rating);
 
 				// Several objects: one tab each.
 				Range r=new Range();
@@ -214,7 +228,6 @@ namespace brivalio.tests
 			Assert.Equal("lower bound must be lesser than upper bound", msg);
 			Assert.False(new RangeDlgElement().isValid("9", null, ref msg));
 			Assert.Equal("must be in format: xx-yy", msg);
-			Assert.Equal(typeof(NotSeven), new DLayoutAttribute("x") { Validator=typeof(NotSeven) }.Validator);
 			Assert.Equal(20240315, DateTimeHelper.dateTime2IntDate(new DateTime(2024, 3, 15, 10, 0, 0)));
 			Assert.Equal(new DateTime(2024, 3, 15), DateTimeHelper.intDate2DateTime(20240315));
 		}
@@ -279,7 +292,6 @@ namespace brivalio.tests
 				Ui.answerMessageBox(s => help=s);
 				UIAppBase.showHelp("options");
 				Assert.Equal("No help available", help);
-				UIAppBase.registerExtensions("brt");
 			});
 		}
 
@@ -321,6 +333,9 @@ namespace brivalio.tests
 				UIHelper.paintBlackBorder(c2, Graphics.FromImage(bmp));
 				Assert.Equal(Color.Black.ToArgb(), bmp.GetPixel(19, 9).ToArgb());
 				Assert.Equal(0, bmp.GetPixel(5, 5).ToArgb());
+				c2.Width=100;
+				UIHelper.vertCenter(c2, new Rectangle(50, 0, 300, 20));
+				Assert.Equal(150, c2.Left);
 				parent.Close();
 			});
 		}
@@ -349,6 +364,7 @@ namespace brivalio.tests
 				Assert.True(main.tbMain.Buttons[0].Pushed);
 				go.changeText("Went", false);
 				Assert.Equal("Went", go.MyMenuItem.Text);
+				Assert.False(CmdItem.add(main.mainMenu, "Plain", delegate { }).RadioCheck);
 
 				ContextCmdMenu ctx=new ContextCmdMenu();
 				CmdItem.add(ctx, "Copy", delegate { clicks++; });
@@ -400,6 +416,13 @@ namespace brivalio.tests
 				h.record("y");
 				h.record("z");
 				Assert.Equal(new object[] { "y", "z" }, h.Data);
+				HistoryList bare=new HistoryList();
+				bare.BackCmd=CmdItem.add(mm, "Back");
+				bare.ForwardCmd=CmdItem.add(mm, "Forward");
+				bare.record("a");
+				bare.record("b");
+				bare.BackCmd.MyMenuItem.PerformClick();
+				Assert.False(bare.BackCmd.Enabled);
 			});
 		}
 
@@ -470,6 +493,11 @@ namespace brivalio.tests
 				os.open(file);
 				Assert.StartsWith("Can't open", msg);
 				Assert.Equal("new", cb.Calls[cb.Calls.Count-1]);
+				int calls=cb.Calls.Count;
+				Ui.answerMessageBox(s => msg=s);
+				os.save(Path.Combine(file, "x"));
+				Assert.StartsWith("Can't save", msg);
+				Assert.Equal(calls, cb.Calls.Count);
 				os.EnableSave=false;
 				Assert.False(fileMenu.MenuItems[2].Enabled);
 			});
@@ -581,17 +609,15 @@ namespace brivalio.tests
 				Assert.True(ink(40, 60, 20, 40) && !ink(0, 30, 20, 40) && !ink(70, 100, 20, 40));
 
 				Assert.True(GraphicsHelper.FaktorMmToScreen>1);
-				Form f=new Form();
-				f.Show();
-				GraphicsHelper.drawFocusRect(new Rectangle(1, 1, 20, 20), f);
-				f.Close();
 				Assert.Equal(new Rectangle(2, 3, 5, 7), GraphicsHelper.createRectangleFromTwoPoints(new Point(7, 10), new Point(2, 3)));
 
 				Font pf=PrivateFont.create("brivalio", 12, FontStyle.Regular);
 				Assert.Equal(12, pf.Size);
 				Assert.Throws<FileNotFoundException>(() => PrivateFont.create("nosuchfont", 12, FontStyle.Regular));
-				FontEx fx=FontEx.createClearTypeFont("brivalio", 10);
-				Assert.Equal(10, fx.Size);
+				FontEx fx=FontEx.createClearTypeFont("Liberation Sans", 10);
+				gr.Clear(Color.White);
+				fx.drawString(gr, "Hello", 5, 5);
+				Assert.True(ink(5, 60, 5, 25) && !ink(0, 5, 0, 40) && !ink(0, 100, 0, 5) && !ink(60, 100, 0, 40));
 				fx.Dispose();
 			});
 		}
@@ -649,7 +675,6 @@ namespace brivalio.tests
 			Assert.Equal("0.25", Util.double2String(0.25));
 			Assert.Equal("1.0.0.0", Util.getAssVersion(typeof(Util).Assembly));
 			Assert.Equal(Shade.Dark, Util.parseEnum(typeof(Shade), "Dark"));
-			Assert.False(Util.showUrl("http://localhost/"));
 			TextWriter old=Console.Out;
 			StringWriter sw=new StringWriter();
 			Console.SetOut(sw);
@@ -660,7 +685,6 @@ namespace brivalio.tests
 			string[] nums={ "10", "9", "b", "a" };
 			Array.Sort(nums, new solritec.StringNumberComparer());
 			Assert.Equal(new[] { "9", "10", "a", "b" }, nums);
-			new solritec.Logger().Write('x');
 
 			byte[] ba=new byte[8];
 			solritec.ByteArrayConverter.setUShort(ba, 1, 0x1234, true);

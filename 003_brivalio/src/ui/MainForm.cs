@@ -95,8 +95,8 @@ namespace brivalio.ui
 				labGameInfo.Text="";
 				return;
 			}
-			// Guards labGameInfo_GotFocus: the Focus and Select calls below would otherwise be
-			// read as a user click and jump the game to the selected move.
+			// Guards labGameInfo_GotFocus, the move list's Click handler, while the text and
+			// selection are set here.
 			fInSetGameInfo=true;
 			labGameInfo.Text=msb.ToString();
 
@@ -119,7 +119,7 @@ namespace brivalio.ui
 			}
 			
 			// Focus is handed back to lab1 asynchronously, so the read-only text box never keeps
-			// focus and the next tap raises GotFocus again.
+			// focus; a tap on it raises Click, which jumps to the move at the caret.
 			Evs.invokeAsync(unFocusCallback, null);
 			fInSetGameInfo=false;
 		}

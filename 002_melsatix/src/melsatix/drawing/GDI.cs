@@ -34,6 +34,7 @@ public class GDI {
 public class FontEx : IDisposable {
 	private IntPtr	handle;
 	float emHeight;
+	string faceName;
 
 	/// <summary>
 	/// Byte offsets of the LOGFONT fields. The buffer is written to match that layout.
@@ -64,6 +65,8 @@ public class FontEx : IDisposable {
 		Dispose();
 	}
 	public void drawString(Graphics gr, string text, float x, float y) {
+		using (Font f = new Font(faceName, emHeight))
+			gr.DrawString(text, f, Brushes.Black, x, y);
 	}//drawString
 	public float Size {
 		get {return emHeight;}
@@ -100,6 +103,7 @@ public class FontEx : IDisposable {
 			IntPtr hfont = GDI.CreateFontIndirect(ptr);
 			FontEx result = new FontEx(hfont);
 			result.emHeight = height;
+			result.faceName = faceName;
 			return result;
 		}//fixed
 	}//createClearTypeFont

@@ -230,11 +230,11 @@ public class HistoryList
 	}
 	protected void OnStateChanged(object state)
 	{
-		// With no subscriber the buttons are not refreshed either.
-		if (q==null) {return;}
-		StateChangedEventArgs a = new StateChangedEventArgs();
-		a.State = state;
-		q(this, a);
+		if (q!=null) {
+			StateChangedEventArgs a = new StateChangedEventArgs();
+			a.State = state;
+			q(this, a);
+		}
 		setHistButtons();
 	}
 

@@ -196,8 +196,8 @@ public class OpenSaveHandler
 
 	public void save(String name)
 	{
-		// The name is kept only after handleSave succeeds; on failure the document is reset and
-		// the name stays null.
+		// The name is kept only after handleSave succeeds; on failure the document is left as it
+		// is and the name stays null.
 		fileName = null;
 		try
 		{
@@ -209,7 +209,6 @@ public class OpenSaveHandler
 		{
 			string s = L.format("Can't save <{0}>\nReason: {1}§de:Kann <{0}> nicht speicherb\nUrsache: {1}", new object[] { name, ex.Message });
 			MessageBox.Show(s);
-			CallBack.handleNew();
 		}
 	}
 

@@ -36,9 +36,8 @@ public class UIHelper
 
 	public static void vertCenter(Control ctl, Rectangle rparent)
 	{
-		// Despite its name this sets only Left, centering across the width; the result is relative
-		// to zero, not to rparent.Left.
-		ctl.Left = (rparent.Right-rparent.Left-ctl.Width)/2;
+		// Despite its name this sets only Left, centering across the width of rparent.
+		ctl.Left = rparent.Left+(rparent.Right-rparent.Left-ctl.Width)/2;
 	}
 
 	public static void paintBlackBorder(Control c, Graphics gr)

@@ -257,7 +257,7 @@ namespace melsatix.ui
 		{
 			get
 			{
-				return tb.Style == ToolBarButtonStyle.ToggleButton;
+				return tb!=null && tb.Style == ToolBarButtonStyle.ToggleButton;
 			}
 			set
 			{

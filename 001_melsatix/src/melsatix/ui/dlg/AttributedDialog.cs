@@ -667,7 +667,7 @@ namespace melsatix.ui.dlg
 		#region CancelHandler
 
 		/// <summary>
-		/// Moving focus to the form fires Validating on the focused control; its handler sets
+		/// Validating the fields fires Validating as leaving one does; a failing handler sets
 		/// hasInvalidControl, which then keeps the dialog open.
 		/// </summary>
 		private void mainForm_Closing(object sender, CancelEventArgs e)
@@ -676,7 +676,7 @@ namespace melsatix.ui.dlg
 				return;
 			
 			hasInvalidControl = false;
-			mainForm.Focus();
+			mainForm.ValidateChildren();
 			if (hasInvalidControl)
 				e.Cancel = true;
 		}
