@@ -230,7 +230,8 @@ public class HistoryList
 	}
 	protected void OnStateChanged(object state)
 	{
-		if (q!=null) {
+		if (q!=null)
+		{
 			StateChangedEventArgs a = new StateChangedEventArgs();
 			a.State = state;
 			q(this, a);

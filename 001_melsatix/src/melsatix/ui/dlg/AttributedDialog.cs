@@ -667,8 +667,8 @@ namespace melsatix.ui.dlg
 		#region CancelHandler
 
 		/// <summary>
-		/// Validating the fields fires Validating as leaving one does; a failing handler sets
-		/// hasInvalidControl, which then keeps the dialog open.
+		/// ValidateChildren raises each field's Validating, as leaving the field does; a failing
+		/// handler sets hasInvalidControl, which then keeps the dialog open.
 		/// </summary>
 		private void mainForm_Closing(object sender, CancelEventArgs e)
 		{
