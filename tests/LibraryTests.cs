@@ -31,6 +31,8 @@ namespace brivalio.tests
 		public DateTime When;
 		public string Missing="kept";
 		public double Ratio;
+		public long Big;
+		public float Part;
 		public Record Child;
 	}
 
@@ -244,6 +246,8 @@ namespace brivalio.tests
 			r.When=new DateTime(2006, 5, 4, 3, 2, 1);
 			r.Missing=null;
 			r.Ratio=0.25;
+			r.Big=5000000000L;
+			r.Part=1.5f;
 			r.Child=new Record();
 			r.Child.Name="inner";
 			StringWriter sw=new StringWriter();
@@ -256,6 +260,8 @@ namespace brivalio.tests
 			Assert.Equal(r.When, b.When);
 			Assert.Equal("kept", b.Missing);
 			Assert.Equal(0.25, b.Ratio);
+			Assert.Equal(5000000000L, b.Big);
+			Assert.Equal(1.5f, b.Part);
 			Assert.Equal("inner", b.Child.Name);
 			MemoryStream ms=new MemoryStream();
 			SynovikSerializer compact=new SynovikSerializer();
@@ -412,6 +418,7 @@ namespace brivalio.tests
 				Assert.Equal(new object[] { "a", "b", "d" }, h.Data);
 				Assert.False(h.ForwardCmd.Enabled);
 				h.MaxEntries=3;
+				Assert.False(h.BackCmd.Enabled);
 				h.record("x");
 				h.record("y");
 				h.record("z");
@@ -618,7 +625,11 @@ namespace brivalio.tests
 				gr.Clear(Color.White);
 				fx.drawString(gr, "Hello", 5, 5);
 				Assert.True(ink(5, 60, 5, 25) && !ink(0, 5, 0, 40) && !ink(0, 100, 0, 5) && !ink(60, 100, 0, 40));
+				Assert.Equal("Liberation Sans", System.Runtime.InteropServices.Marshal.PtrToStringUni((IntPtr)Ui.get(fx, "handle")+28));
 				fx.Dispose();
+				// The caller's Graphics stays usable after the offscreen bitmap is made.
+				new OffscreenGraphics().init(new Control() { Size=new Size(30, 30) }, gr);
+				gr.Clear(Color.White);
 			});
 		}
 

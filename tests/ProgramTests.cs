@@ -85,6 +85,18 @@ namespace brivalio.tests
 			{
 				MainForm mf=start(o => o.EngineParams.AnalyzePVCount=4);
 				Assert.Equal(4, BrivalioApp.Options.EngineParams.AnalyzePVCount);
+				// A failing idle or posted call is shown, and later calls still run.
+				lorlemex.AsyncCall idle=mf.Evs.IdleFunc;
+				System.Collections.ArrayList shown=new System.Collections.ArrayList();
+				mf.Evs.IdleFunc=delegate { throw new InvalidOperationException("idle"); };
+				Ui.answerMessageBox(s => { shown.Add(s); mf.Evs.IdleFunc=idle; });
+				Assert.True(Ui.waitFor(() => shown.Count==1, 5000), "idle");
+				Ui.answerMessageBox(s => shown.Add(s));
+				bool ran=false;
+				mf.Evs.invokeAsync(delegate { throw new InvalidOperationException("call"); });
+				mf.Evs.invokeAsync(delegate { ran=true; });
+				Assert.True(Ui.waitFor(() => ran && shown.Count==2, 5000), "call");
+				Assert.Equal(new object[] { "idle", "call" }, shown.ToArray());
 				Assert.Equal(new[] { "Game", "Edit" }, new[] { mf.Menu.MenuItems[0].Text, mf.Menu.MenuItems[1].Text });
 				Assert.Equal(6, ((ToolBar)Ui.get(mf, "tbMain")).Buttons.Count);
 				drag(mf, "e2", "e5");
@@ -406,6 +418,9 @@ namespace brivalio.tests
 				Assert.Equal(sp.WhiteFieldColor, b.GetPixel(1, 1).ToArgb());
 				Assert.NotEqual(sp.WhiteFieldColor, b.GetPixel(b.Width/2, b.Height/2).ToArgb());
 				Assert.Equal(sp.BlackFieldColor, bitmaps.getPiece(PieceEnum.UNKNOWN, ColorEnum.BLACK, 32).GetPixel(16, 16).ToArgb());
+				Ui.call(bitmaps, "setColor", ColorEnum.BLACK, Color.Blue);
+				Assert.Equal(Color.Blue.ToArgb(), bitmaps.getColor(ColorEnum.BLACK).ToArgb());
+				Assert.Equal(Color.Blue.ToArgb(), bitmaps.getPiece(PieceEnum.UNKNOWN, ColorEnum.BLACK, 32).GetPixel(16, 16).ToArgb());
 				bitmaps.Dispose();
 
 				brivalio.ui.skin.ISkin letters=brivalio.ui.skin.SkinParameter.createSkin(1);

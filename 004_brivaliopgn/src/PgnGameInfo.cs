@@ -71,10 +71,12 @@ namespace brivalio.pgn {
 				return;
 			byte[] ar = new byte[len];
 			str.Seek(ofs, SeekOrigin.Begin);
-			// The whole game range is read into memory and decoded with the system default code
-			// page.
-			str.Read(ar, 0, len);
-			StreamReader sr = new StreamReader(new MemoryStream(ar), System.Text.Encoding.Default);
+			// The whole game range is read into memory, as far as the stream holds it, and decoded
+			// with the system default code page.
+			int n = 0, r;
+			while (n < len && (r = str.Read(ar, n, len - n)) > 0)
+				n += r;
+			StreamReader sr = new StreamReader(new MemoryStream(ar, 0, n), System.Text.Encoding.Default);
 			parsePgn(sr);
 			sr.Close();
 		}

@@ -93,7 +93,7 @@ namespace synovik
 						sw.Write(d.ToString(NeutralCulture));
 					}
 					else
-						sw.Write(Convert.ToString(o));
+						sw.Write(Convert.ToString(o, NeutralCulture));
 					writeLine(";");
 				}
 			}
@@ -107,9 +107,9 @@ namespace synovik
 				return;
 			object val = null;
 			PropertyInfo pi = mi as PropertyInfo;
-			// Properties are written only when both readable and writable, so read-only ones are
-			// skipped.
-			if (pi != null && pi.CanRead && pi.CanWrite) 
+			// Properties are written only when both readable and writable and not indexers, so
+			// read-only ones and indexers are skipped.
+			if (pi != null && pi.CanRead && pi.CanWrite && pi.GetIndexParameters().Length == 0) 
 				val = pi.GetValue(o, null);
 			else
 			{
@@ -273,9 +273,8 @@ namespace synovik
 			while (true)
 			{
 				c = tr.Peek();
-				// End of input is -1; cast to char it is not a delimiter, so the loop ends through
-				// the check below.
-				if (isDelim((char)c)) 
+				// End of input is -1 and ends the identifier like a delimiter.
+				if (c == -1 || isDelim((char)c)) 
 					break;
 				sb.Append((char)c);
 				read();
@@ -301,8 +300,14 @@ namespace synovik
 		}
 
 
+		/// <summary>
+		/// Set while the current token is a quoted string, so a quoted euro sign stays text.
+		/// </summary>
+		bool fQuoted;
+
 		Token readString() 
 		{
+			fQuoted = true;
 			sb.Length = 0;
 			while (true) 
 			{
@@ -325,6 +330,7 @@ namespace synovik
 		Token nextToken()
 		{
 			int c = -1;
+			fQuoted = false;
 			// Skips whitespace and control characters up to space.
 			while ( (c = read()) >= 0 && c <= ' ') 
 				if (c == -1)
@@ -373,8 +379,8 @@ namespace synovik
 			object o = null;
 			if (type == null)
 				return o;
-			// The euro sign token stands for null.
-			if (str == "€")
+			// The unquoted euro sign token stands for null.
+			if (str == "€" && !fQuoted)
 				return null;
 			try 
 			{
@@ -408,6 +414,9 @@ namespace synovik
 				else
 					if (type.IsEnum)
 					return melsatix.Util.parseEnum(type, str);
+				else
+					if (type.IsPrimitive)
+					return Convert.ChangeType(str, type, NeutralCulture);
 			}
 			catch(Exception ex)
 			{

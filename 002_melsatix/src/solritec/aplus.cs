@@ -299,7 +299,7 @@ namespace solritec
 				{
 					int i1 = int.Parse(szX); 
 					int i2 = int.Parse(szY); 
-					return i1-i2;
+					return i1.CompareTo(i2);
 				}
 				catch (Exception)
 				{

@@ -57,10 +57,10 @@ namespace lorlemex
                     fII = true;
                 }
             }
-            if(fII) {
-                IdleFunc(null);
-            }
             try {
+                if(fII) {
+                    IdleFunc(null);
+                }
                 while (true) {
                     lock (evQueue) {
                         if(evQueue.Count == 0) {
@@ -88,13 +88,14 @@ namespace lorlemex
                     c.call(c.args);
                 }
             }
-            catch (Exception) {
+            // A failing call is shown; the calls still queued run on the next pass.
+            catch (Exception ex) {
+                MessageBox.Show(ex.Message);
             }
             finally {
                 htUimp.Clear();
-                evQueue.Clear();
+                fInPrCall = false;
             }
-            fInPrCall = false;
         }
 
         public void stop() {

@@ -84,8 +84,9 @@ namespace brivalio.ui {
         public bool fillField(int x, int y, ref Point p) {
             x -= offsX;
             y -= offsY;
-            x /= fieldSize;
-            y /= fieldSize;
+            // Points left of or above the board give -1, not the edge square.
+            x = x < 0 ? -1 : x / fieldSize;
+            y = y < 0 ? -1 : y / fieldSize;
             int yb = !fInvertBoard ? 7 - y : y;
             int xb = fInvertBoard ? 7 - x : x;
             p.X = xb;

@@ -127,8 +127,9 @@ namespace brivalio.ui
 			x-=offsX;
 			y-=offsY;
 
-			x/=fieldSize;
-			y/=fieldSize;
+			// Points left of or above the board give -1, not the edge square.
+			x= x<0 ? -1 : x/fieldSize;
+			y= y<0 ? -1 : y/fieldSize;
 
 			int row= !fInvertBoard ? 7-y : y;
 			int col= fInvertBoard  ? 7-x : x;

@@ -81,6 +81,8 @@ namespace brivalio.ui {
         }
 
         protected override void Dispose( bool disposing ) {
+            if (disposing)
+                pen.Dispose();
             base.Dispose( disposing );
         }
 
@@ -200,6 +202,7 @@ namespace brivalio.ui {
                 // The second pass draws the black column.
                 thCol = ColorEnum.BLACK;
             }
+            iattr.Dispose();
         }
 
         /// <summary>

@@ -27,6 +27,9 @@ namespace brivalio.ui
             // getPiece reaches this slot as fieldColor + 1, which must stay equal to 2 * ind.
             int ind = ((int)fc + 1) / 2;
             Bitmap bm = baseBitmaps[ind];
+            // Strip pixels in the transparency colour let the field colour show through.
+            ImageAttributes ia = new ImageAttributes();
+            ia.SetColorKey(transColor, transColor);
             for (int r = 0; r < 2; ++r) {
                 for (int c = 0; c < 7; ++c) {
                     // Panes are whole-pixel divisions of the strip; a 210x60 strip gives 30x30
@@ -35,14 +38,18 @@ namespace brivalio.ui
                     int paneh = bm.Height / 2;
                     Bitmap bit = new Bitmap(panew, paneh);
                     Graphics g = Graphics.FromImage(bit);
+                    g.Clear(backColors[ind]);
                     g.DrawImage(bm,
-                        0, 0,
-                        new Rectangle(c * panew, r * paneh, panew, paneh),
-                        GraphicsUnit.Pixel);
+                        new Rectangle(0, 0, panew, paneh),
+                        c * panew, r * paneh, panew, paneh,
+                        GraphicsUnit.Pixel, ia);
                     g.Dispose();
+                    if (fcBitmaps[2 * ind + r, c] != null)
+                        fcBitmaps[2 * ind + r, c].Dispose();
                     fcBitmaps[2 * ind + r, c] = bit;
                 }
             }
+            ia.Dispose();
         }
 
 

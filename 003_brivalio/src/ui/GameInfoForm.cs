@@ -275,9 +275,9 @@ namespace brivalio.ui
 
 		private void btSave_Click(object sender, System.EventArgs e)
 		{
+			IDatabase savedb = null;
 			try {
 				readControls ();
-				IDatabase savedb = null;
 				// The database is picked by matching its display name to the chosen item, so a
 				// database named like the autosave entry is taken as the open database, not the
 				// autosave file.
@@ -300,6 +300,9 @@ namespace brivalio.ui
 					savedb.close();
 				}				
 			} catch (Exception) {
+				// A database opened here is closed on failure too.
+				if (savedb!=null && savedb!=BrivalioApp.CurrentDb)
+					savedb.close();
 				MessageBox.Show("Error saving game");
 				return;
 			}

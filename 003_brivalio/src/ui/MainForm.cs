@@ -715,7 +715,7 @@ namespace brivalio.ui
 
 		/// <summary>
 		/// Idle hook of the event system. In analysis mode it restarts the search whenever the
-		/// engine is idle, and stops it once the game has ended.
+		/// engine is idle and the game goes on, and stops it once the game has ended.
 		/// </summary>
 		void idleCall(object[] args)
 		{
@@ -728,7 +728,8 @@ namespace brivalio.ui
 				return;
 			}
 
-			game.go(null);
+			if(game.EndStatus==GameEndStatus.None)
+				game.go(null);
 		
 		}
 		void goMove()

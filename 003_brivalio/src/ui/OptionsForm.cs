@@ -332,7 +332,7 @@ namespace brivalio.ui
 			this.rbFixedPly.Location = new System.Drawing.Point (144, 28);
 			this.rbFixedPly.Size = new System.Drawing.Size (88, 20);
 			this.rbFixedPly.Text = "Fixed depth";
-			this.rbFixedPly.CheckedChanged += new System.EventHandler (this.cbBlunder_CheckStateChanged);
+			this.rbFixedPly.CheckedChanged += new System.EventHandler (this.rbGameType_CheckedChanged);
 			// 
 			// rbTimePerMove
 			// 

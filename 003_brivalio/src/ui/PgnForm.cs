@@ -144,6 +144,7 @@ namespace brivalio.ui
 			IDatabase db=BrivalioApp.CurrentDb;
 
 			sbGames.Enabled=(db!=null);
+			labDB.Text=(BrivalioApp.CurrentDb==null)?"":BrivalioApp.CurrentDb.Name;
 		
 			if (db==null) return;
 			
@@ -151,8 +152,6 @@ namespace brivalio.ui
 			sbGames.Value=0;
 			scrollTo(0);
 			lastIndex=0;
-
-			labDB.Text=(BrivalioApp.CurrentDb==null)?"":BrivalioApp.CurrentDb.Name;
 		}
 		
 		/// <summary>
@@ -286,10 +285,12 @@ namespace brivalio.ui
 
 		private void miOpenPgn_Click(object sender, System.EventArgs e)
 		{
-			OpenFileDialog dlg=new OpenFileDialog();
-			dlg.Filter="Pgn Files (*.pgn)|*.pgn|All Files (*.*)|*.*";
-			if (dlg.ShowDialog()!=DialogResult.OK) return;
-			openDb(dlg.FileName);
+			using (OpenFileDialog dlg=new OpenFileDialog())
+			{
+				dlg.Filter="Pgn Files (*.pgn)|*.pgn|All Files (*.*)|*.*";
+				if (dlg.ShowDialog()!=DialogResult.OK) return;
+				openDb(dlg.FileName);
+			}
 			initControls();
 		}
 

@@ -77,6 +77,7 @@ namespace brivalio.ui
 				Bitmap bmp=skin.getPiece(pe,ColorEnum.Black,size);
 				e.Graphics.DrawImage(bmp,new Rectangle(i*size+rand,rand,size,size),0,0,bmp.Width,bmp.Height,GraphicsUnit.Pixel,ia);
 			}
+			ia.Dispose();
 		}
 
 		private void PromoSelForm_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)

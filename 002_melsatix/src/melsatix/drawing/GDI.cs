@@ -92,10 +92,10 @@ public class FontEx : IDisposable {
 		bw.Write((byte)16);		// PITCH_AND_FAMILY
 		bw.Seek(liFontname, SeekOrigin.Begin);
 		
-		// we store the fontname directly in the struct
+		// we store the fontname directly in the struct, two bytes a character
 		int fMax			= Math.Min(faceName.Length, 31);
 		for (int i=0; i < fMax; i++)
-			bw.Write((byte)faceName[i]);
+			bw.Write((short)faceName[i]);
 		bw.Flush();
 		// The buffer is pinned only while CreateFontIndirect reads it.
 		fixed (byte*bp = &ba[0]) {

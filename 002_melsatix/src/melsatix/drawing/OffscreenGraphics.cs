@@ -9,6 +9,7 @@ namespace melsatix.drawing {
 		Bitmap		bm;
 		Rect		clip;
 		Graphics	extGraphics;
+		Graphics	offGraphics;
 		
 		/// <summary>
 		/// The bitmap is reused while it is at least as large as parent. The clip is reset to empty
@@ -18,10 +19,12 @@ namespace melsatix.drawing {
 			clip.IsEmpty	= true;
 			extGraphics		= gr;
 			if (bm==null || bm.Width < parent.Width || bm.Height < parent.Height) {
+				if (offGraphics != null)
+					offGraphics.Dispose();
+				if (bm != null)
+					bm.Dispose();
 				bm   = new Bitmap(parent.Width, parent.Height);
-				if (gr != null)
-					gr.Dispose();
-				gr   = Graphics.FromImage(bm);
+				offGraphics   = Graphics.FromImage(bm);
 			}
 		}//init
 		public void finish() {

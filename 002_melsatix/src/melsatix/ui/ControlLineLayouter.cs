@@ -108,7 +108,10 @@ public class ControlLineLayouter
 
 	private void f_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 	{
-		// Unsubscribes on closing so a closed form does not keep laying out.
+		// Unsubscribes on closing so a closed form does not keep laying out; a cancelled close
+		// keeps the layout.
+		if (e.Cancel)
+			return;
 		container.Resize-=new EventHandler(this.container_Resize);
 	}
 }

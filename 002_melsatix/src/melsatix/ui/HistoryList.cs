@@ -79,7 +79,7 @@ public class HistoryList
 			maxEntries = value;
 			// Changing the limit discards all history.
 			ArrayList a = alData = new ArrayList(maxEntries);
-			pos = 0;
+			clear();
 		}
 	}
 	private int maxEntries=30;

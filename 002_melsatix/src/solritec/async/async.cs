@@ -34,7 +34,7 @@ namespace solritec.async
     public class AsyncManager
     {
         static AsyncManager theManager;
-        ArrayList operations = new ArrayList();
+        ArrayList operations = ArrayList.Synchronized(new ArrayList());
         bool fInCheck;
 
         private AsyncManager()
@@ -47,8 +47,8 @@ namespace solritec.async
 			op.OnReady = finishFunc;
 			op.Call = del;
 			op.finArgs = finArgs;
-			operations.Add(op);
             op.Result = del.BeginInvoke(delArgs, null, null);
+			operations.Add(op);
         }
 
         public static void asynCall(AsynExDel del, object[] delArgs, AsynExDel finishFunc, object[] finArgs)

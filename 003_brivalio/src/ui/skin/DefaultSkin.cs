@@ -59,8 +59,11 @@ namespace brivalio.ui.skin
 					gr.DrawImage(bmp,r1,j*wi,0 ,wi,hi,GraphicsUnit.Pixel,ia);
 
 					gr.Dispose();
+					if(fcBitmaps[2*i+n,j+1]!=null)
+						fcBitmaps[2*i+n,j+1].Dispose();
 					fcBitmaps[2*i+n,j+1]=bmp1;
 				}
+				ia.Dispose();
 
 				//Bitmap für Leerfeld
 				Bitmap bmp2=new Bitmap(wi,hi);
@@ -70,6 +73,8 @@ namespace brivalio.ui.skin
 				gr.DrawImage(fieldBackGrounds[i],r1,new Rectangle(0,0,fieldBackGrounds[i].Width,fieldBackGrounds[i].Height),GraphicsUnit.Pixel);
 
 				gr.Dispose();
+				if(fcBitmaps[2*i+n,0]!=null)
+					fcBitmaps[2*i+n,0].Dispose();
 				fcBitmaps[2*i+n,0]=bmp2;
 			}
 		}
@@ -77,6 +82,9 @@ namespace brivalio.ui.skin
 		private void reinit()
 		{
 			//resources für Bilder laden und als bitmaps verfügbar machen
+			for(int k=0;k<2;k++)
+				if(baseBitmaps[k]!=null)
+					baseBitmaps[k].Dispose();
 			Stream strm=Assembly.GetExecutingAssembly().GetManifestResourceStream("brivalio.ui.res.black"+imgIdx+".bmp");
 			baseBitmaps[0]=new Bitmap(strm);
 			strm=Assembly.GetExecutingAssembly().GetManifestResourceStream("brivalio.ui.res.white"+imgIdx+".bmp");
@@ -104,6 +112,8 @@ namespace brivalio.ui.skin
 			// This is a 32x32 solid tile; it is stretched to the cell when composed.
 			int n=32;
 			Bitmap bmp=new Bitmap(n,n);
+			if(fieldBackGrounds[brivalio.engine.ColorAndBoardHelper.color2Index(fieldColor)]!=null)
+				fieldBackGrounds[brivalio.engine.ColorAndBoardHelper.color2Index(fieldColor)].Dispose();
 			fieldBackGrounds[brivalio.engine.ColorAndBoardHelper.color2Index(fieldColor)]=bmp;
 
 			Graphics gr=Graphics.FromImage(bmp);
@@ -135,6 +145,7 @@ namespace brivalio.ui.skin
 		{
 			int colorIdx=((int)fieldColor+1)/2;
 			backColors[colorIdx]=val;
+			setFieldImage(fieldColor,val);
 			reinit();
 		}
 

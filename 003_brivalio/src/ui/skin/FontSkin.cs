@@ -66,6 +66,8 @@ namespace brivalio.ui.skin
 				gr.DrawImage(fieldBackGrounds[i],r1,new Rectangle(0,0,fieldBackGrounds[i].Width,fieldBackGrounds[i].Height),GraphicsUnit.Pixel);
 
 				gr.Dispose();
+				if(fcBitmaps[2*i+n,0]!=null)
+					fcBitmaps[2*i+n,0].Dispose();
 				fcBitmaps[2*i+n,0]=bmp2;
 			}
 		}
@@ -127,6 +129,8 @@ namespace brivalio.ui.skin
 		private void setFieldImage(int w, brivalio.engine.ColorEnum fieldColor, Color col)
 		{
 			Bitmap bmp=new Bitmap(w,w);
+			if(fieldBackGrounds[brivalio.engine.ColorAndBoardHelper.color2Index(fieldColor)]!=null)
+				fieldBackGrounds[brivalio.engine.ColorAndBoardHelper.color2Index(fieldColor)].Dispose();
 			fieldBackGrounds[brivalio.engine.ColorAndBoardHelper.color2Index(fieldColor)]=bmp;
 
 			Graphics gr=Graphics.FromImage(bmp);

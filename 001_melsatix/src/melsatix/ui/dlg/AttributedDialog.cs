@@ -304,6 +304,7 @@ namespace melsatix.ui.dlg
 		/// </summary>
 		internal void init(int y, Control parent) 
 		{
+			validators = null;
 			Type t = FieldType;
 			if (t == typeof(bool)) 
 				initBool(y);
@@ -524,8 +525,14 @@ namespace melsatix.ui.dlg
 		}
 
 
+		/// <summary>
+		/// Runs again for each object of the multi-object dialog, so the form built before is
+		/// disposed and every control is made anew.
+		/// </summary>
 		private void initPages()
 		{
+			if (mainForm != null)
+				mainForm.Dispose();
 			// A tab control is used only when there is more than one page.
 			bool fTabbed = alPages.Count > 1;
 
