@@ -343,7 +343,8 @@ namespace brivalio.tests
 				mf.Close();
 			});
 		}
-			static ToolBar toolBarOf(Form f)
+
+		static ToolBar toolBarOf(Form f)
 		{
 			foreach(Control c in f.Controls)
 				if(c is ToolBar)

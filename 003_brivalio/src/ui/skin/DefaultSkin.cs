@@ -112,9 +112,10 @@ namespace brivalio.ui.skin
 			// This is a 32x32 solid tile; it is stretched to the cell when composed.
 			int n=32;
 			Bitmap bmp=new Bitmap(n,n);
-			if(fieldBackGrounds[brivalio.engine.ColorAndBoardHelper.color2Index(fieldColor)]!=null)
-				fieldBackGrounds[brivalio.engine.ColorAndBoardHelper.color2Index(fieldColor)].Dispose();
-			fieldBackGrounds[brivalio.engine.ColorAndBoardHelper.color2Index(fieldColor)]=bmp;
+			int fi=brivalio.engine.ColorAndBoardHelper.color2Index(fieldColor);
+			if(fieldBackGrounds[fi]!=null)
+				fieldBackGrounds[fi].Dispose();
+			fieldBackGrounds[fi]=bmp;
 
 			Graphics gr=Graphics.FromImage(bmp);
 			SolidBrush sb=new SolidBrush(col);

@@ -129,9 +129,10 @@ namespace brivalio.ui.skin
 		private void setFieldImage(int w, brivalio.engine.ColorEnum fieldColor, Color col)
 		{
 			Bitmap bmp=new Bitmap(w,w);
-			if(fieldBackGrounds[brivalio.engine.ColorAndBoardHelper.color2Index(fieldColor)]!=null)
-				fieldBackGrounds[brivalio.engine.ColorAndBoardHelper.color2Index(fieldColor)].Dispose();
-			fieldBackGrounds[brivalio.engine.ColorAndBoardHelper.color2Index(fieldColor)]=bmp;
+			int fi=brivalio.engine.ColorAndBoardHelper.color2Index(fieldColor);
+			if(fieldBackGrounds[fi]!=null)
+				fieldBackGrounds[fi].Dispose();
+			fieldBackGrounds[fi]=bmp;
 
 			Graphics gr=Graphics.FromImage(bmp);
 			SolidBrush sb=new SolidBrush(col);
