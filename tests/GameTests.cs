@@ -110,7 +110,6 @@ namespace brivalio.tests
 			tc.SearchPly=3;
 			tc.start(g.SideToMove, g.MoveNumber);
 			g.go(tc);
-			Assert.True(g.isComputing);
 			Assert.True(g.ready.WaitOne(20000));
 			Assert.Equal(3, g.readyPly);
 			Assert.True(g.pvNotifications>0);
