@@ -72,8 +72,8 @@ namespace brivalio.tests
 			int start, len;
 			Assert.True(msb.findMoveRange(g.Root.NextPV, out start, out len));
 			Assert.Equal("d5", msb.ToString().Substring(start, len));
-			Assert.Same(g.Root.NextPV, msb.findMoveAtPositon(start+1));
-			Assert.Same(g.Root, msb.findMoveAtPositon(0));
+			Assert.Same(g.Root.NextPV, msb.findMoveAtPosition(start+1));
+			Assert.Same(g.Root, msb.findMoveAtPosition(0));
 		}
 
 		[Fact]
@@ -167,8 +167,8 @@ namespace brivalio.tests
 			gi2.Root=g2.Root;
 
 			IDatabase db=PgnDb.open(file, true, null);
-			db.addGane(gi1);
-			db.addGane(gi2);
+			db.addGame(gi1);
+			db.addGame(gi2);
 			db.close();
 			File.Delete(file+".sci");
 			db=PgnDb.open(file, false, null);

@@ -360,7 +360,7 @@ namespace brivalio.tests
 				MainForm mf=start(null);
 				Ui.whenShown("OptionsForm", delegate(Form f)
 				{
-					((NumericUpDown)Ui.get(f, "nudMOveTime")).Value=3;
+					((NumericUpDown)Ui.get(f, "nudMoveTime")).Value=3;
 					((RadioButton)Ui.get(f, "rbTimePerMove")).Checked=true;
 					Assert.Equal("Time in seconds:", ((Label)Ui.get(f, "labInfo")).Text);
 					Ui.click(toolBarOf(f), 1);
@@ -371,7 +371,7 @@ namespace brivalio.tests
 
 				Ui.whenShown("OptionsForm", delegate(Form f)
 				{
-					((NumericUpDown)Ui.get(f, "nudMOveTime")).Value=3;
+					((NumericUpDown)Ui.get(f, "nudMoveTime")).Value=3;
 					((CheckBox)Ui.get(f, "cbDragAndDrop")).Checked=false;
 					((CheckBox)Ui.get(f, "cbBlunder")).Checked=true;
 					((CheckBox)Ui.get(f, "cbShowThinking")).Checked=false;

@@ -23,7 +23,7 @@ namespace brivalio.db
 		string Name { get; }
 		int Count { get; }
 		IGameInfo this[int idx] { get; }
-		void addGane(GameInfo gi);
+		void addGame(GameInfo gi);
 		void close();
 	}
 

@@ -78,7 +78,7 @@ namespace brivalio.db
 		/// <summary>
 		/// The move whose text stands at or last before charPos; null before the first move.
 		/// </summary>
-		public MoveNode findMoveAtPositon(int charPos)
+		public MoveNode findMoveAtPosition(int charPos)
 		{
 			MoveNode found=null;
 			for(int i=0;i<nodes.Count && (int)starts[i]<=charPos;i++)

@@ -49,16 +49,16 @@ namespace lorlemex
                 return;
             }
             fInPrCall = true;
-            bool fII = false;
+            bool fIdle = false;
             lock (evQueue) {
                 // IdleFunc runs, with a null argument, only when the queue is empty at the start
                 // of a pass.
                 if(evQueue.Count == 0 && IdleFunc != null) {
-                    fII = true;
+                    fIdle = true;
                 }
             }
             try {
-                if(fII) {
+                if(fIdle) {
                     IdleFunc(null);
                 }
                 while (true) {

@@ -47,7 +47,7 @@ namespace brivalio.pgn {
 		private byte[] buffer = new byte[4];
 		/// <summary>
 		/// Reads the offset at the index stream's current position, so the caller must seek first;
-		/// shares the 4-byte buffer with addGane.
+		/// shares the 4-byte buffer with addGame.
 		/// </summary>
 		private int readIndex() {
 			sIndex.Read(buffer, 0, 4);
@@ -75,7 +75,7 @@ namespace brivalio.pgn {
 			// Offsets are truncated to int, so files past 2 GB cannot be indexed.
 			sPgn.Seek(0, SeekOrigin.Begin);
 			byte[] ar = new byte[BUF_SIZE];
-			bool s = false;
+			bool fInTags = false;
 			bool fStart = true;
 			
 			int offset = 0, pos;
@@ -88,8 +88,8 @@ namespace brivalio.pgn {
 					// '[' only counts when it is the first character after a line break; a '['
 					// inside move text does not start a game.
 					if (c == '[' && fStart != false) {
-						if (s == false) {
-							s = true;
+						if (fInTags == false) {
+							fInTags = true;
 							offset = pos + i;
 							bw.Write(offset);
 						}
@@ -100,7 +100,7 @@ namespace brivalio.pgn {
 						// Any other first character on a line ends the tag block, so the next '['
 						// line opens a new game.
 						if (fStart)
-							s = false;
+							fInTags = false;
 						fStart = false;
 					}
 				}
@@ -182,7 +182,7 @@ namespace brivalio.pgn {
 		/// Appends the game text at the end of the PGN and its start offset at the end of the
 		/// index, keeping index order equal to file order.
 		/// </summary>
-		public void addGane(GameInfo gi) {
+		public void addGame(GameInfo gi) {
 			sPgn.Seek(0, SeekOrigin.End);
 			int pos = (int) sPgn.Position;
 			MemoryStream ms = new MemoryStream(500);

@@ -174,15 +174,15 @@ namespace brivalio.ui {
             }
             // Only the strips right of and below the board are filled, assuming zero offsets. For
             // a 250x375 client with fieldSize 22, that is a 74x176 strip and a 250x199 strip.
-            int ohne = fieldSize * 8;
-            int mr = sz.Width - ohne;
+            int boardSize = fieldSize * 8;
+            int mr = sz.Width - boardSize;
             if (mr > 0) {
-                Rectangle r = new Rectangle(ohne, 0, mr, ohne);
+                Rectangle r = new Rectangle(boardSize, 0, mr, boardSize);
                 gr.FillRectangle(lastBackBrush, r);
             }
-            int mb = sz.Height - ohne;
+            int mb = sz.Height - boardSize;
             if (mb > 0) {
-                Rectangle r = new Rectangle(0, ohne, sz.Width, mb);
+                Rectangle r = new Rectangle(0, boardSize, sz.Width, mb);
                 gr.FillRectangle(lastBackBrush, r);
             }
         }

@@ -100,7 +100,7 @@ namespace brivalio.ui
 		}
 
 
-		#region vi design metoder
+		#region Windows Form Designer generated code
 		private void InitializeComponent()
 		{
 			this.label1 = new System.Windows.Forms.Label();
@@ -284,7 +284,7 @@ namespace brivalio.ui
 				if (BrivalioApp.CurrentDb!=null && BrivalioApp.CurrentDb.Name == (string)cbSaveTo.SelectedItem) {
 					savedb = BrivalioApp.CurrentDb;
 				}
-				// autosave må altid samle til hjemmemappen
+				// The autosave file always goes to the home folder.
 				if (savedb==null && AutosaveName==(string)cbSaveTo.SelectedItem) {
 					string home = CeUtil.getSpecialFolderPath(CeUtil.SpecialFolderEnum.Personal);
 					savedb = PgnDb.open(home+"\\"+AutosaveName+".pgn",false, null);
@@ -292,7 +292,7 @@ namespace brivalio.ui
 
 				// The cast assumes the IGameInfo passed in is a GameInfo; any other implementation
 				// throws here and is reported as a save error.
-				savedb.addGane ((GameInfo)GameInfo);
+				savedb.addGame ((GameInfo)GameInfo);
 
 				// Only a database opened here is closed; the open database stays open for the rest
 				// of the program.

@@ -58,7 +58,7 @@ namespace brivalio.ui
 		const int LabHeight = 14;
 		private System.Windows.Forms.ToolBarButton tbbSwitchView;
 		internal System.Windows.Forms.Label lab1;
-		bool fIngnoreMove=false;
+		bool fIgnoreMove=false;
 		private System.Windows.Forms.MenuItem menuItem4;
 		private System.Windows.Forms.MenuItem miGotoStart;
 		private System.Windows.Forms.MenuItem miGotoEnd;
@@ -79,11 +79,11 @@ namespace brivalio.ui
 		bool fTapped=false;
 
 
-		string formatMove(ColorEnum sideToMove, int mnsr, string mstr)
+		string formatMove(ColorEnum sideToMove, int moveNr, string mstr)
 		{
 			string dots=(sideToMove==ColorEnum.Black?"..":"");
 
-			return String.Format("{0}.{1}{2}",mnsr,dots,mstr);
+			return String.Format("{0}.{1}{2}",moveNr,dots,mstr);
 		}
 		void setGameInfo()
 		{
@@ -95,7 +95,7 @@ namespace brivalio.ui
 				labGameInfo.Text="";
 				return;
 			}
-			// Guards labGameInfo_GotFocus, the move list's Click handler, while the text and
+			// Guards labGameInfo_Click, the move list's Click handler, while the text and
 			// selection are set here.
 			fInSetGameInfo=true;
 			labGameInfo.Text=msb.ToString();
@@ -128,7 +128,7 @@ namespace brivalio.ui
 		/// A tap in the move list lands here; the caret position picks the move to jump to. The
 		/// finally block moves focus away even if the jump throws.
 		/// </summary>
-		private void labGameInfo_GotFocus(object sender, System.EventArgs e)
+		private void labGameInfo_Click(object sender, System.EventArgs e)
 		{
 			try
 			{
@@ -137,7 +137,7 @@ namespace brivalio.ui
 				if(fInSetGameInfo)
 					return;
 				int sel=labGameInfo.SelectionStart;
-				MoveNode mn = msb.findMoveAtPositon(sel);
+				MoveNode mn = msb.findMoveAtPosition(sel);
 
 				stopAndWait(true);
 				game.jump(mn);
@@ -156,7 +156,7 @@ namespace brivalio.ui
 		/// </summary>
 		public void notifyBestMove(object[] args)
 		{
-			if(!fIngnoreMove)
+			if(!fIgnoreMove)
 			{
 				string move=(string)args[0];
 				
@@ -505,7 +505,7 @@ namespace brivalio.ui
 			this.labGameInfo.Text = "";
 			this.labGameInfo.Visible = false;
 			// Click, not GotFocus: only then does SelectionStart hold the tapped position.
-			this.labGameInfo.Click += new System.EventHandler(this.labGameInfo_GotFocus);
+			this.labGameInfo.Click += new System.EventHandler(this.labGameInfo_Click);
 			// 
 			// MainForm
 			// 
@@ -677,19 +677,19 @@ namespace brivalio.ui
 		}
 		/// <summary>
 		/// Stops the engine and drains queued engine callbacks so no stale result arrives after the
-		/// caller changes the position. While draining, fIngnoreMove makes notifyBestMove discard a
+		/// caller changes the position. While draining, fIgnoreMove makes notifyBestMove discard a
 		/// best move instead of playing it; the flag is cleared again before returning.
 		/// </summary>
 		public void stopAndWait(bool fIgnoreMove)
 		{
-			this.fIngnoreMove=fIgnoreMove;
+			this.fIgnoreMove=fIgnoreMove;
 			game.stop();
 			// Unimportant queued calls are dropped first, so processCalls only runs what must
 			// still be delivered.
 			Evs.removeUnimportant();
 			Evs.processCalls();
 			Evs.invokeAsync(dummyCallback, null);
-			this.fIngnoreMove=false;
+			this.fIgnoreMove=false;
 		}
 
 		private void MainForm_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
@@ -872,22 +872,22 @@ namespace brivalio.ui
 		private void miOptions_Click(object sender, System.EventArgs e)
 		{
 			stopAndDisableAnalyze();
-			OptionsForm optilg=new OptionsForm();
-			optilg.BoardOptions=BrivalioApp.Options.BoardOptions;
+			OptionsForm optDlg=new OptionsForm();
+			optDlg.BoardOptions=BrivalioApp.Options.BoardOptions;
 			// The dialog edits a copy of the level, so Cancel leaves it as it was.
 			TimeControl tc=new TimeControl();
 			tc.Type=BrivalioApp.Options.TControl.Type;
 			tc.MoveTime=BrivalioApp.Options.TControl.MoveTime;
 			tc.SearchPly=BrivalioApp.Options.TControl.SearchPly;
-			optilg.init(tc);
-			optilg.ShowDialog();
-			if(optilg.DialogResult==DialogResult.OK)
+			optDlg.init(tc);
+			optDlg.ShowDialog();
+			if(optDlg.DialogResult==DialogResult.OK)
 			{
-				optilg.setValues(BrivalioApp.Options.TControl);
+				optDlg.setValues(BrivalioApp.Options.TControl);
 				BrivalioApp.initSkin();
 				setupViewParameter();
 			}
-			optilg.Dispose();
+			optDlg.Dispose();
 
 		}
 

@@ -14,7 +14,7 @@ namespace brivalio.ui
 	{
 		private System.Windows.Forms.Label label1;
 		private System.Windows.Forms.MainMenu mainMenu1;
-		private System.Windows.Forms.NumericUpDown nudMOveTime;
+		private System.Windows.Forms.NumericUpDown nudMoveTime;
 		public brivalio.engine.TimeControl Tc;
 		private System.Windows.Forms.CheckBox cbShowThinking;
 		private System.Windows.Forms.CheckBox cbBlunder;
@@ -40,13 +40,13 @@ namespace brivalio.ui
 			nudPVCount.Value=BrivalioApp.Options.EngineParams.AnalyzePVCount;
 
 			SipWatcher.add(nudPVCount);
-			SipWatcher.add(nudMOveTime);
+			SipWatcher.add(nudMoveTime);
 
 		}
 		public void init (TimeControl tc)
 		{
 			// MoveTime is in milliseconds and the spinner shows whole seconds, so 5000 shows as 5.
-			nudMOveTime.Value=tc.MoveTime/1000;
+			nudMoveTime.Value=tc.MoveTime/1000;
 		}
 
 		private void setBlunder (bool b)
@@ -71,7 +71,7 @@ namespace brivalio.ui
 		{
 			this.label1 = new System.Windows.Forms.Label();
 			this.mainMenu1 = new System.Windows.Forms.MainMenu();
-			this.nudMOveTime = new System.Windows.Forms.NumericUpDown();
+			this.nudMoveTime = new System.Windows.Forms.NumericUpDown();
 			this.cbShowThinking = new System.Windows.Forms.CheckBox();
 			this.cbBlunder = new System.Windows.Forms.CheckBox();
 			this.tbBlunder = new System.Windows.Forms.TrackBar();
@@ -84,15 +84,15 @@ namespace brivalio.ui
 			this.label1.Size = new System.Drawing.Size(128, 16);
 			this.label1.Text = "Time per move (sec):";
 			// 
-			// nudMOveTime
+			// nudMoveTime
 			// 
-			this.nudMOveTime.Location = new System.Drawing.Point(160, 14);
-			this.nudMOveTime.Maximum = new System.Decimal(new int[] {
+			this.nudMoveTime.Location = new System.Drawing.Point(160, 14);
+			this.nudMoveTime.Maximum = new System.Decimal(new int[] {
 																		10000,
 																		0,
 																		0,
 																		0});
-			this.nudMOveTime.Size = new System.Drawing.Size(72, 20);
+			this.nudMoveTime.Size = new System.Drawing.Size(72, 20);
 			//
 			// cbShowThinking
 			//
@@ -153,7 +153,7 @@ namespace brivalio.ui
 			this.Controls.Add(this.tbBlunder);
 			this.Controls.Add(this.cbBlunder);
 			this.Controls.Add(this.cbShowThinking);
-			this.Controls.Add(this.nudMOveTime);
+			this.Controls.Add(this.nudMoveTime);
 			this.Controls.Add(this.label1);
 			this.Menu = this.mainMenu1;
 			this.MinimizeBox = false;
@@ -173,7 +173,7 @@ namespace brivalio.ui
 		/// </summary>
 		public void setValues(TimeControl tc)
 		{
-			int mt=decimal.ToInt32(nudMOveTime.Value)*1000;
+			int mt=decimal.ToInt32(nudMoveTime.Value)*1000;
 			tc.MoveTime=mt;
 			tc.Type=TimeControlTypeEnum.ControlledType;
 			BrivalioApp.Options.ShowThinking=cbShowThinking.Checked;

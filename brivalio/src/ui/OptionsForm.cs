@@ -54,7 +54,7 @@ namespace brivalio.ui
 		private System.Windows.Forms.Label labLevelType;
 		private System.Windows.Forms.Label labPredefined;
 		private System.Windows.Forms.CheckBox cbDragAndDrop;
-		private System.Windows.Forms.NumericUpDown nudMOveTime;
+		private System.Windows.Forms.NumericUpDown nudMoveTime;
 		private Control ctlSqPreview;
 
 		/// <summary>
@@ -93,7 +93,7 @@ namespace brivalio.ui
 			cbChessSet.Items.Add (loc.L.format ("Bitmap§de:Bild"));
 			cbChessSet.Items.Add (loc.L.format ("Font §de:Schriftart"));
 			melsatix.ui.UIHelper.addSipWatcher (nudPVCount);
-			melsatix.ui.UIHelper.addSipWatcher (nudMOveTime);
+			melsatix.ui.UIHelper.addSipWatcher (nudMoveTime);
 			melsatix.ui.UIHelper.addSipWatcher (nudHashSize);
 			// The preview spans from the left edge of the light-square button to the right edge of
 			// the dark-square button. It stops 8 px above the piece buttons. With the designer
@@ -129,9 +129,9 @@ namespace brivalio.ui
 				if (check)
 					rbFixedPly.Checked = true;
 				labInfo.Text = loc.L.format ("Ply:§de:Halbzüge:");
-				// Setting Value raises nudMOveTime_ValueChanged, which writes the same ply count
+				// Setting Value raises nudMoveTime_ValueChanged, which writes the same ply count
 				// back into tc. A value outside 0..10000 throws.
-				nudMOveTime.Value = tc.SearchPly;
+				nudMoveTime.Value = tc.SearchPly;
 				break;
 
 			case TimeControlTypeEnum.TIMEPERMOVE:
@@ -140,7 +140,7 @@ namespace brivalio.ui
 				labInfo.Text = loc.L.format ("Time in seconds:§de:Sekunden:");
 				// MoveTime is held in milliseconds and shown in whole seconds, e.g. 5000 -> 5.
 				// Integer division truncates, so 1500 shows as 1.
-				nudMOveTime.Value = tc.MoveTime / 1000;
+				nudMoveTime.Value = tc.MoveTime / 1000;
 				break;
 			}
 		}
@@ -214,7 +214,7 @@ namespace brivalio.ui
 			this.btColBlack = new System.Windows.Forms.Button ();
 			this.labPredefined = new System.Windows.Forms.Label ();
 			this.btColWhite = new System.Windows.Forms.Button ();
-			this.nudMOveTime = new System.Windows.Forms.NumericUpDown ();
+			this.nudMoveTime = new System.Windows.Forms.NumericUpDown ();
 			// 
 			// labInfo
 			// 
@@ -275,7 +275,7 @@ namespace brivalio.ui
 			this.tpGame.Controls.Add (this.labLevelType);
 			this.tpGame.Controls.Add (this.rbFixedPly);
 			this.tpGame.Controls.Add (this.rbTimePerMove);
-			this.tpGame.Controls.Add (this.nudMOveTime);
+			this.tpGame.Controls.Add (this.nudMoveTime);
 			this.tpGame.Controls.Add (this.labInfo);
 			this.tpGame.Controls.Add (this.cbBlunder);
 			this.tpGame.Controls.Add (this.cbShowThinking);
@@ -432,16 +432,16 @@ namespace brivalio.ui
 			this.btColWhite.Text = "Light squares";
 			this.btColWhite.Click += new System.EventHandler (this.btColSquare_Click);
 			// 
-			// nudMOveTime
+			// nudMoveTime
 			// 
-			this.nudMOveTime.Location = new System.Drawing.Point (176, 56);
-			this.nudMOveTime.Maximum = new System.Decimal (new int[] {
+			this.nudMoveTime.Location = new System.Drawing.Point (176, 56);
+			this.nudMoveTime.Maximum = new System.Decimal (new int[] {
             10000,
             0,
             0,
             0});
-			this.nudMOveTime.Size = new System.Drawing.Size (56, 20);
-			this.nudMOveTime.ValueChanged += new System.EventHandler (this.nudMOveTime_ValueChanged);
+			this.nudMoveTime.Size = new System.Drawing.Size (56, 20);
+			this.nudMoveTime.ValueChanged += new System.EventHandler (this.nudMoveTime_ValueChanged);
 			// 
 			// OptionsForm
 			// 
@@ -581,11 +581,11 @@ namespace brivalio.ui
 			initTc (false);
 		}
 
-		void nudMOveTime_ValueChanged (object sender, EventArgs e)
+		void nudMoveTime_ValueChanged (object sender, EventArgs e)
 		{
 			// Decimal.ToInt32 drops any fraction. The control has no decimal places, so the value
 			// is whole.
-			int intTime = Decimal.ToInt32 (nudMOveTime.Value);
+			int intTime = Decimal.ToInt32 (nudMoveTime.Value);
 			switch (tc.Type) {
 			case TimeControlTypeEnum.PLYCONTROLLER:
 				tc.SearchPly = intTime;

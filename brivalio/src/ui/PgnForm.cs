@@ -18,7 +18,7 @@ namespace brivalio.ui
 		private const int TBHeight=16;
 		private System.Windows.Forms.MainMenu mainMenu1;
 		private System.Windows.Forms.MenuItem menuItem1;
-		private System.Windows.Forms.MenuItem menuItem3;
+		private System.Windows.Forms.MenuItem miClosePgn;
 		private System.Windows.Forms.MenuItem miOpenPgn;
 		private System.Windows.Forms.TabPage tpSel;
 		private System.Windows.Forms.VScrollBar sbGames;
@@ -173,7 +173,7 @@ namespace brivalio.ui
 			this.mainMenu1 = new System.Windows.Forms.MainMenu();
 			this.menuItem1 = new System.Windows.Forms.MenuItem();
 			this.miOpenPgn = new System.Windows.Forms.MenuItem();
-			this.menuItem3 = new System.Windows.Forms.MenuItem();
+			this.miClosePgn = new System.Windows.Forms.MenuItem();
 			this.labDB = new System.Windows.Forms.Label();
 			this.tpSel = new System.Windows.Forms.TabPage();
 			this.sbGames = new System.Windows.Forms.VScrollBar();
@@ -188,7 +188,7 @@ namespace brivalio.ui
 			// menuItem1
 			// 
 			this.menuItem1.MenuItems.Add(this.miOpenPgn);
-			this.menuItem1.MenuItems.Add(this.menuItem3);
+			this.menuItem1.MenuItems.Add(this.miClosePgn);
 			this.menuItem1.Text = "PGN";
 			// 
 			// miOpenPgn
@@ -196,10 +196,10 @@ namespace brivalio.ui
 			this.miOpenPgn.Text = "Open";
 			this.miOpenPgn.Click += new System.EventHandler(this.miOpenPgn_Click);
 			// 
-			// menuItem3
+			// miClosePgn
 			// 
-			this.menuItem3.Text = "Close";
-			this.menuItem3.Click += new System.EventHandler(this.miClosePgn_Click);
+			this.miClosePgn.Text = "Close";
+			this.miClosePgn.Click += new System.EventHandler(this.miClosePgn_Click);
 			// 
 			// labDB
 			// 

@@ -14,7 +14,7 @@ namespace brivalio.ui
 	public class PromoSelForm : System.Windows.Forms.Form
 	{
 		int size;
-		int rand=4;
+		int margin=4;
 		/// <summary>
 		/// This order fixes each piece's screen position. The mouse handler indexes the same array.
 		/// </summary>
@@ -30,7 +30,7 @@ namespace brivalio.ui
 			Rectangle r=Screen.PrimaryScreen.WorkingArea;
 			// 32 px per piece plus a 4 px margin on each side: 4*32+8 = 136 by 40, centred on the
 			// working area.
-			Size sz=new Size(size*pieceOrder.Length + 2*rand,size + 2*rand);
+			Size sz=new Size(size*pieceOrder.Length + 2*margin,size + 2*margin);
 			ClientSize=sz;
 			Location=new Point(r.Left+(r.Width-sz.Width)/2, r.Top+(r.Height-sz.Height)/2);
 		}
@@ -75,7 +75,7 @@ namespace brivalio.ui
 			{
 				PieceEnum pe=PieceHelper.getColoredPiece(SideColor,pieceOrder[i]);
 				Bitmap bmp=skin.getPiece(pe,ColorEnum.Black,size);
-				e.Graphics.DrawImage(bmp,new Rectangle(i*size+rand,rand,size,size),0,0,bmp.Width,bmp.Height,GraphicsUnit.Pixel,ia);
+				e.Graphics.DrawImage(bmp,new Rectangle(i*size+margin,margin,size,size),0,0,bmp.Width,bmp.Height,GraphicsUnit.Pixel,ia);
 			}
 			ia.Dispose();
 		}
@@ -84,7 +84,7 @@ namespace brivalio.ui
 		{
 			// Column from x: x = 70 gives (70-4)/32 = 2, the Rook. Division truncates toward zero,
 			// so the left margin also gives 0.
-			int n=(e.X-rand) / size;
+			int n=(e.X-margin) / size;
 			if (n < 0 || n >= pieceOrder.Length) return;
 			PromotePiece=pieceOrder[n];
 			Close();

@@ -227,7 +227,7 @@ namespace melsatix.drawing {
 				return mmFaktor;
 			}//get
 		}//FaktorMmToScreen
-	}//GrapHelper
+	}//GraphicsHelper
 	
 	/// <summary>
 	/// A default Rect is empty, because the stored flag is the negation of IsEmpty and starts
