@@ -89,7 +89,7 @@ namespace brivalio.tests
 	}
 
 	/// <summary>
-	/// The melsatix library's jobs, as a program calls them.
+	/// The melsatix library, as a program calls it.
 	/// </summary>
 	[Collection("culture")]
 	public class LibraryTests

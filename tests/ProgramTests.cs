@@ -12,7 +12,7 @@ using Xunit;
 namespace brivalio.tests
 {
 	/// <summary>
-	/// The main window's jobs, through MainForm's own handlers under Xvfb.
+	/// The main window, through MainForm's own handlers under Xvfb.
 	/// </summary>
 	public class ProgramTests
 	{

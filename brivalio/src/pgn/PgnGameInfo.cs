@@ -36,7 +36,6 @@ namespace brivalio.pgn {
 		private void parsePgn(StreamReader sr) {
 			string mlt = string.Empty;
 			string s;
-			bool fSkipRest = false;
 			while ((s = sr.ReadLine()) != null) {
 				s = s.Trim();
 				if (s.Length == 0)
@@ -56,9 +55,7 @@ namespace brivalio.pgn {
 					// A repeated key keeps the last value.
 					htTags[key] = val;
 				} else {
-					fSkipRest = true;
-					if (fSkipRest)
-						mlt += s + " ";
+					mlt += s + " ";
 				}
 			}
 			htTags["#game#"] = mlt;

@@ -258,8 +258,7 @@ namespace brivalio.ui {
                 // Y = 64 gives (64 - 10) / 27 = 2, the rook row.
                 int row = (e.Y - oy) / (sSize + space);
                 if (row < 0 || row >= pieceOrder.Length) return;
-                PieceEnum p2 = PieceHelper.getColoredPiece(colr, pieceOrder[row]);
-                actPiece = p2;
+                actPiece = PieceHelper.getColoredPiece(colr, pieceOrder[row]);
                 Invalidate();
             }
         }

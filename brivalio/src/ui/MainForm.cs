@@ -552,7 +552,7 @@ namespace brivalio.ui
 
 			// Eight fields fit the shorter client side. Example: 250x456 gives 31 pixels per
 			// field; the small view uses 31*3/4 = 23 to leave room for the move list on the right.
-			boardPainter.FieldSize=(int) Math.Min(ClientSize.Width,ClientSize.Height)/8;
+			boardPainter.FieldSize=Math.Min(ClientSize.Width,ClientSize.Height)/8;
 
 			if(fSmall)
 			{

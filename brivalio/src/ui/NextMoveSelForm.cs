@@ -29,8 +29,7 @@ namespace brivalio.ui
 			// Items are added in array order, so a list index is also an index into moves.
 			for (int i=0;i<moves.Length;i++)
 			{
-				string s=moves[i].NumberedSanString;
-				lbMoves.Items.Add(s);
+				lbMoves.Items.Add(moves[i].NumberedSanString);
 			}
 		}
 

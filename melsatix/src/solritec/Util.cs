@@ -151,8 +151,7 @@ namespace solritec
 
 		public static string neutralFormat(string o, params object[] p)
 		{
-			string s = o as string;
-			return string.Format(NeutralCulture, s, p);
+			return string.Format(NeutralCulture, o, p);
 		}
 
 		public static string getAssVersion(Assembly ass)

@@ -12,13 +12,11 @@ namespace melsatix.drawing {
 	/// </summary>
 	public class GraphicsHelper {
 		public static Image createBallImage(int sz, Color c0, Color c1) {
-			Size sz1 = new Size(sz, sz);
-			return createBallImage(sz1, c0, c1);
+			return createBallImage(new Size(sz, sz), c0, c1);
 		}//createBallImage
 		
 		public static Image createBallImage(int sz, Color c0, Color c1, Color backCol) {
-			Size sz1 = new Size(sz, sz);
-			return createBallImage(sz1, c0, c1, backCol);
+			return createBallImage(new Size(sz, sz), c0, c1, backCol);
 		}//createBallImage
 
 		// returns average of a and b, with relative value tp/100
@@ -116,7 +114,7 @@ namespace melsatix.drawing {
 			int mSz = Math.Max(sz.Width, sz.Height);
 			const double layersPlain= 0.50;
 			for (int i=mSz; i >= 0; i--) {
-				double frac = (double)i / (double)mSz;
+				double frac = (double)i / mSz;
 				if (frac <= layersPlain)
 					frac = 0.0;
 				else
@@ -221,7 +219,7 @@ namespace melsatix.drawing {
 			get {
 				IntPtr	hwnd	= IntPtr.Zero;
 				IntPtr  hDC		= melsatix.ce.CeAPI.GetDC(hwnd);
-				float mmFaktor  = (float)melsatix.ce.CeAPI.GetDeviceCaps(hDC, melsatix.ce.CeAPI.LOGPIXELSX);
+				float mmFaktor  = melsatix.ce.CeAPI.GetDeviceCaps(hDC, melsatix.ce.CeAPI.LOGPIXELSX);
 				melsatix.ce.CeAPI.ReleaseDC(hwnd, hDC);
 				mmFaktor		/= 25.4f;
 				return mmFaktor;
