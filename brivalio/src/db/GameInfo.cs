@@ -35,7 +35,7 @@ namespace brivalio.db
 		static readonly string[] resultTokens={"1-0", "0-1", "1/2-1/2", "*"};
 		static readonly string[] rosterTags={"Event", "Site", "Date", "Round", "White", "Black", "Result"};
 		protected Hashtable htTags;
-		protected MoveNode root1;
+		protected MoveNode root;
 
 		public GameInfo()
 		{
@@ -64,8 +64,8 @@ namespace brivalio.db
 
 		public virtual MoveNode Root
 		{
-			get { return root1; }
-			set { root1=value; }
+			get { return root; }
+			set { root=value; }
 		}
 
 		public void setDateToday()

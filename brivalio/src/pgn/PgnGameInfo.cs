@@ -18,19 +18,19 @@ namespace brivalio.pgn {
 			this.str = str;
 			this.ofs = ofs;
 			this.len = len;
-			root1 = null;
+			root = null;
 		}
 		bool fMovesOK;
 		private void parseGame() {
 			// "#game#" is a pseudo-tag holding all non-tag lines joined by spaces.
 			string s = getTag("#game#");
 			string fen = getTag("FEN");
-			root1 = MLParser.parse(fen, s, out fMovesOK);
+			root = MLParser.parse(fen, s, out fMovesOK);
 		}
 		override public MoveNode Root { get {
-			if (root1 == null)
+			if (root == null)
 				parseGame();
-			return root1;
+			return root;
 		}}
 		
 		private void parsePgn(StreamReader sr) {
