@@ -95,8 +95,7 @@ namespace brivalio.ui
 				labGameInfo.Text="";
 				return;
 			}
-			// Guards labGameInfo_Click, the move list's Click handler, while the text and
-			// selection are set here.
+			// Guards labGameInfo_Click while the text and selection are set here.
 			fInSetGameInfo=true;
 			labGameInfo.Text=msb.ToString();
 
